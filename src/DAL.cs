@@ -34,8 +34,7 @@ namespace SystemDAL
                     com.Parameters.AddRange(sql);
                     // Returns rows affected by INSERT, UPDATE or DELETE; other statements return
                     // -1.
-                    int num = com.ExecuteNonQuery();
-                    return num;
+                    return com.ExecuteNonQuery();
                 }
             }
             catch (Exception e)
