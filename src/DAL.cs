@@ -19,7 +19,7 @@ namespace SystemDAL
             DB = ConfigurationManager.ConnectionStrings["db"].ToString();
         }
 
-        public int ExecuteNonQuery(string str, SqlParameter[] sql)
+        public int ExecuteNonQuery(string strSql, SqlParameter[] sqlParameter)
         {
             try
             {
@@ -28,10 +28,10 @@ namespace SystemDAL
                     conn.ConnectionString = DB;
                     conn.Open();
 
-                    SqlCommand com = new SqlCommand(str, conn);
+                    SqlCommand com = new SqlCommand(strSql, conn);
                     // AddRange throws on a null array, and a parameter already owned by another
                     // command cannot be added again.
-                    com.Parameters.AddRange(sql);
+                    com.Parameters.AddRange(sqlParameter);
                     // Returns rows affected by INSERT, UPDATE or DELETE; other statements return
                     // -1.
                     return com.ExecuteNonQuery();
